@@ -85,11 +85,19 @@ namespace QuickEmailer
 			if (!smtpAnonymous) {
 				smtpCred.UserName = smtpUser;
 				smtpCred.Password = smtpPass;
+				// The login and the message go out only after STARTTLS.
+				smtpClient.EnableSsl = true;
 			}
 			// An empty credential is still assigned when anonymous, so the client sends no user
 			// name or password rather than falling back to default credentials.
 			smtpClient.Credentials = smtpCred;
-			smtpClient.Send(mm);
+			try {
+				smtpClient.Send(mm);
+			}
+			finally {
+				smtpClient.Dispose();
+				mm.Dispose();
+			}
 		}
 	}
 }

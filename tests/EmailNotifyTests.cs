@@ -1,4 +1,7 @@
 using System.Buffers;
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using QuickEmailer;
 using SmtpServer;
@@ -17,8 +20,14 @@ public class EmailNotifyTests : MessageStore, IDisposable
 
 	public EmailNotifyTests()
 	{
+		// The server offers AUTH only after STARTTLS, with a certificate that the client trusts here.
+		var certificate = new CertificateRequest("CN=localhost", RSA.Create(), HashAlgorithmName.SHA256,
+			RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+#pragma warning disable SYSLIB0014
+		ServicePointManager.ServerCertificateValidationCallback = (_, cert, _, _) => cert!.Equals(certificate);
+#pragma warning restore SYSLIB0014
 		var options = new SmtpServerOptionsBuilder()
-			.Endpoint(e => e.Port(25).AllowUnsecureAuthentication()).Build();
+			.Endpoint(e => e.Port(25).Certificate(certificate)).Build();
 		var services = new ServiceProvider();
 		services.Add(this);
 		services.Add(new DelegatingUserAuthenticator((user, pass) => logins.Add(user + ":" + pass)));
