@@ -64,8 +64,7 @@ namespace QuickEmailer
 		{
 			// define the MailMessage object and fill in the appropriate fields
 			MailMessage mm = new MailMessage();
-			var msgFrom = new MailAddress(fromAddr, fromName);
-			mm.From = msgFrom;
+			mm.From = new MailAddress(fromAddr, fromName);
 			// Add parses the string, so a comma-separated list yields several recipients.
 			mm.To.Add(to);
 			mm.Subject = subject;
